@@ -1,0 +1,13 @@
+using System;
+using System.Reflection.Emit;
+using BepInEx;
+using BepInEx.Bootstrap;
+using RoR2;
+using UnityEngine;
+using HG;
+
+namespace EnigmaticThunder.Util
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ManualNetworkRegistrationAttribute : Attribute { }
+}
