@@ -4,7 +4,6 @@ using BepInEx;
 using BepInEx.Bootstrap;
 using RoR2;
 using UnityEngine;
-using HG;
 
 namespace EnigmaticThunder.Util
 {

@@ -5,10 +5,8 @@ using Mono.Cecil.Cil;
 using System;
 using System.Reflection.Emit;
 using UnityEngine;
-using UnityEngine.Networking;
 using RoR2;
 using EnigmaticThunder.Util;
-using HG;
 
 namespace R2API.Utils
 {

@@ -1,6 +1,5 @@
 using BepInEx;
 using RoR2;
-using RoR2.ContentManagement;
 using BepInEx.Bootstrap;
 using BepInEx.Configuration;
 using BepInEx.Logging;
