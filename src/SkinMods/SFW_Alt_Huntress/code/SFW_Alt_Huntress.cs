@@ -17,6 +17,8 @@ using Debug = UnityEngine.Debug;
 namespace SFW_Alt_Huntress
 {
     [BepInPlugin("com.alriVia.SFW_Alt_Huntress", "SFW_Alt_Huntress", "1.0.2")]
+    [R2API.Utils.ManualNetworkRegistration]
+    [EnigmaticThunder.Util.ManualNetworkRegistration]
     public class SFW_Alt_HuntressPlugin : BaseUnityPlugin
     {
         internal static SFW_Alt_HuntressPlugin Instance { get; private set; }
