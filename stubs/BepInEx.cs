@@ -20,11 +20,14 @@ namespace BepInEx
         {
             this.GUID = GUID;
             this.Name = Name;
+            this.Version = Version;
         }
 
         public string GUID { get; }
 
         public string Name { get; }
+
+        public string Version { get; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -50,8 +53,11 @@ namespace BepInEx.Bootstrap
         public static void LoadPlugins(Assembly pluginAssembly)
         {
             GameObject manager = new GameObject("BepInEx_Manager");
+            ManualLogSource logger = new ManualLogSource("BepInEx");
             foreach (Type pluginType in pluginAssembly.GetTypes().Where(type => type.IsSubclassOf(typeof(BaseUnityPlugin)) && type.IsDefined(typeof(BepInPlugin))))
             {
+                BepInPlugin info = pluginType.GetCustomAttribute<BepInPlugin>();
+                logger.LogInfo($"Loading [{info.Name} {info.Version}]");
                 manager.AddComponent(pluginType);
             }
         }
@@ -124,6 +130,8 @@ namespace BepInEx.Logging
         {
             this.sourceName = sourceName;
         }
+
+        public void LogInfo(object data) => Log("Info", data);
 
         public void LogWarning(object data) => Log("Warning", data);
 
