@@ -70,7 +70,7 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly string path;
-        private readonly Dictionary<string, string> valuesInFile = new Dictionary<string, string>();
+        private readonly Dictionary<(string, string), string> valuesInFile = new Dictionary<(string, string), string>();
         private readonly List<(string section, string lines)> entries = new List<(string, string)>();
 
         public ConfigFile(string path)
@@ -90,7 +90,7 @@ namespace BepInEx.Configuration
                 }
                 else if (!line.StartsWith("#") && equals > 0)
                 {
-                    valuesInFile[section + "\n" + line.Substring(0, equals).Trim()] = line.Substring(equals + 1).Trim();
+                    valuesInFile[(section, line.Substring(0, equals).Trim())] = line.Substring(equals + 1).Trim();
                 }
             }
         }
@@ -100,7 +100,7 @@ namespace BepInEx.Configuration
         {
             ConfigEntry<T> entry = new ConfigEntry<T>
             {
-                Value = valuesInFile.TryGetValue(section + "\n" + key, out string text) ? (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture) : defaultValue
+                Value = valuesInFile.TryGetValue((section, key), out string text) ? (T)Convert.ChangeType(text, typeof(T), CultureInfo.InvariantCulture) : defaultValue
             };
             entries.Add((section, $"## {description}\n{key} = {entry.Value}\n"));
             StringBuilder file = new StringBuilder();
