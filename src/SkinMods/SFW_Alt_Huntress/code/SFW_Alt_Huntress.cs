@@ -31,11 +31,11 @@ namespace SFW_Alt_Huntress
 
         private void Awake()
         {
-            SFW_Alt_HuntressPlugin.setVariation = base.Config.Bind<int>("Set Variation", "Set Huntress Helmet Variant", 1, "1) New Helmet / 2) Default Helmet");
+            setVariation = Config.Bind("Set Variation", "Set Huntress Helmet Variant", 1, "1) New Helmet / 2) Default Helmet");
 
 
             Instance = this;
-            InstanceLogger = base.Logger;
+            InstanceLogger = Logger;
             using (Stream manifestResourceStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("SFW_Alt_Huntress.alriviasfw_alt_huntress"))
             {
                 assetBundle = AssetBundle.LoadFromStream(manifestResourceStream);
