@@ -1,4 +1,4 @@
-// The jobs of ../shared/JOBS.md, through the plug-in as the example's host part loads it: once for the whole run.
+// The plug-in, loaded as the example's host part loads it: once for the whole run.
 using System;
 using System.IO;
 using System.Linq;
